@@ -76,9 +76,9 @@ namespace JalreLio
                 regKey = Registry.CurrentUser.OpenSubKey(key, true);
                 if (regKey == null)
                 {
-                    // The key returned by CreateSubKey is not kept, so it is reopened for writing
-                    // in order to get a handle that the finally block closes.
-                    Registry.CurrentUser.CreateSubKey(key);
+                    // The key returned by CreateSubKey is closed at once, and the key is reopened
+                    // for writing in order to get a handle that the finally block closes.
+                    Registry.CurrentUser.CreateSubKey(key)?.Close();
                     regKey = Registry.CurrentUser.OpenSubKey(key, true);
                 }
                 if (regKey != null)
